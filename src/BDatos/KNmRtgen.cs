@@ -319,6 +319,7 @@ namespace KNmRtgenBD
             g_valueA = valueA;
             g_valueB = valueB;
             com = new ServiceWrapper<KNmRtgenBD.ServiceReference.IKNmRtgenWCF>(valueA, valueB).Channel;
+            ((ICommunicationObject)com).Faulted += OnChannelFaulted;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
