@@ -105,14 +105,19 @@ namespace AppServer
             return vEscritor.ToString();
         }
 
-        static string Columnas(string pStTabla)
+        static List<string> Columnas(DataTable pTabla)
         {
             List<string> vColumnas = new List<string>();
-            foreach (DataColumn vColumna in Consultar("SELECT * FROM [" + pStTabla + "] LIMIT 0", null, 0).Columns)
+            foreach (DataColumn vColumna in pTabla.Columns)
             {
                 vColumnas.Add(vColumna.ColumnName);
             }
-            return string.Join(",", vColumnas);
+            return vColumnas;
+        }
+
+        static List<string> Columnas(string pStTabla)
+        {
+            return Columnas(Consultar("SELECT * FROM [" + pStTabla + "] LIMIT 0", null, 0));
         }
 
         #endregion
@@ -227,11 +232,7 @@ namespace AppServer
         {
             DataTable vTabla = new DataTable();
             vTabla.ReadXml(new StringReader((string)Delta));
-            List<string> vColumnas = new List<string>();
-            foreach (DataColumn vColumna in vTabla.Columns)
-            {
-                vColumnas.Add("[" + vColumna.ColumnName + "]");
-            }
+            List<string> vColumnas = Columnas(vTabla).ConvertAll(v => "[" + v + "]");
             string vStSql = "INSERT OR REPLACE INTO [" + ProviderName + "] (" + string.Join(",", vColumnas) + ") VALUES ("
                 + string.Join(",", vColumnas.ConvertAll(v => "?")) + ")";
             ErrorCount = 0;
@@ -265,12 +266,12 @@ namespace AppServer
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-            return Columnas(ProviderName);
+            return string.Join(",", Columnas(ProviderName));
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            string vStPrimera = Columnas(ProviderName).Split(',')[0];
+            string vStPrimera = Columnas(ProviderName)[0];
             DataTable vTabla = Consultar("SELECT * FROM [" + ProviderName + "] WHERE [" + vStPrimera + "] = ?", new object[] { Row }, 0);
             vTabla.TableName = ProviderName;
             return Paquete(vTabla);
