@@ -52,7 +52,7 @@ namespace AppServer
                 Ejecutar("CREATE TABLE empresa (cod_empr TEXT)");
             }
             ServiceHost vHost = new ServiceHost(typeof(KNmRtgenWCF));
-            vHost.AddServiceEndpoint(typeof(IKNmRtgenWCF), new NetTcpBinding(SecurityMode.None), pStDireccion);
+            vHost.AddServiceEndpoint(typeof(IKNmRtgenWCF), new NetTcpBinding(SecurityMode.Transport), pStDireccion);
             vHost.Open();
             return vHost;
         }

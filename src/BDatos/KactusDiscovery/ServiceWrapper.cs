@@ -24,7 +24,7 @@ namespace KactusDiscovery
         /// <param name="valueB">Nombre del servicio</param>
         public ServiceWrapper(string valueA, string valueB)
         {
-            ChannelFactory<T> vFactory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(valueA + "/" + valueB));
+            ChannelFactory<T> vFactory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress(valueA + "/" + valueB));
             g_channel = vFactory.CreateChannel();
         }
 
