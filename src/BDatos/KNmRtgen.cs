@@ -472,10 +472,10 @@ namespace KNmRtgenBD
         {
             try
             {
-                object[] vrrPrograma = (object[])pArrPrograma;
+                object[] vArrPrograma = (object[])pArrPrograma;
                 object[] vDataOut;
 
-                com.BuscarPathProgramaArreglo(vrrPrograma, pStParams, pStTipUsua, pStCodUsua, out vDataOut);
+                com.BuscarPathProgramaArreglo(vArrPrograma, pStParams, pStTipUsua, pStCodUsua, out vDataOut);
                 pDataOUT = vDataOut;
             }
             catch (System.ServiceModel.FaultException fe)
