@@ -162,7 +162,7 @@ namespace KNmRtgenBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -192,7 +192,7 @@ namespace KNmRtgenBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -224,7 +224,7 @@ namespace KNmRtgenBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -257,7 +257,7 @@ namespace KNmRtgenBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -288,7 +288,7 @@ namespace KNmRtgenBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -300,7 +300,7 @@ namespace KNmRtgenBD
 
         #region "Metodos de la aplicacion"
 
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string g_MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         
 
 
@@ -389,11 +389,11 @@ namespace KNmRtgenBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + Message);
+                throw new COMException(ce.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -420,11 +420,11 @@ namespace KNmRtgenBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -448,11 +448,11 @@ namespace KNmRtgenBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -484,11 +484,11 @@ namespace KNmRtgenBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -517,11 +517,11 @@ namespace KNmRtgenBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -548,11 +548,11 @@ namespace KNmRtgenBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (Exception e)
             {
