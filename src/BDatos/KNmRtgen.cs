@@ -157,8 +157,7 @@ namespace KNmRtgenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object resultado = com.AS_DataRequest(ProviderName, vParameters);
-                return resultado;
+                return com.AS_DataRequest(ProviderName, vParameters);
             }
             catch (TimeoutException te)
             {
@@ -508,8 +507,7 @@ namespace KNmRtgenBD
             {
                 object[] vDataIN = (object[])pDataIN;
                 
-                int vResInt = com.GenerarRMT(vDataIN);
-                return vResInt;
+                return com.GenerarRMT(vDataIN);
             }
             catch (System.ServiceModel.FaultException fe)
             {
